@@ -16,5 +16,9 @@ namespace PgBackuperCore
 
         public static string AppTitleWithVersion => $"{AppTitle} v{Version}";
         public static string ServiceTitleWithVersion => $"{ServiceTitle} v{Version}";
+
+        public const string NotAvailableText = "Недоступно";
+        public static string ApplicationName => AppTitle;
+        public static string ProgramVersion => $" v{Version}";
     }
 }

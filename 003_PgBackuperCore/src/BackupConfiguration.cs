@@ -25,7 +25,7 @@ namespace PgBackuperCore
             TelegramChatId = "";
             // Holds several chat IDs in one string, next to the single TelegramChatId.
             TelegramChatIds = "";
-            TelegramApiHost = "api.telegram.org";
+            TelegramApiHost = "https://api.telegram.org";
             TelegramNotifyTime = "";
             TelegramSendImmediately = true;
             TelegramNotifyDatabases = new List<string>();

@@ -446,9 +446,13 @@ namespace PgBackuperService
             // Если текущее время уже перешло или равно времени уведомления — шлём
             if (DateTime.Now.TimeOfDay >= notifyTime.Value)
             {
-                // The log entries are not marked here, so the next tick's flush may send this same
-                // summary again.
-                SendTelegramSummary(summary);
+                // The log entries are marked here as above, so the next tick's flush does not send
+                // this same summary again.
+                bool ok = SendTelegramSummary(summary);
+                if (scheduledAt.HasValue)
+                {
+                    BackupLogManager.MarkNotificationSent(scheduledAt.Value, ok ? null : TelegramMessages.SendFailed);
+                }
             }
         }
 

@@ -322,17 +322,17 @@ namespace PgBackuperCore
             try
             {
                 string extension = Path.GetExtension(backupFilePath).ToLowerInvariant();
+
+                if (extension != ".backup")
+                {
+                    throw new Exception("Unsupported backup format. Server backups created by PostgreSQL Backuper use .backup files.");
+                }
                 
                 // Удаляем базу, если она существует
                 DropDatabase(databaseName);
                 
                 // Создаем базу данных
                 CreateDatabase(databaseName);
-
-                if (extension != ".backup")
-                {
-                    throw new Exception("Unsupported backup format. Server backups created by PostgreSQL Backuper use .backup files.");
-                }
 
                 string pgRestorePath = FindPostgreSQLTool("pg_restore.exe");
                 if (string.IsNullOrEmpty(pgRestorePath))

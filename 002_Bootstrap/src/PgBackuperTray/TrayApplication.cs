@@ -58,6 +58,11 @@ namespace PgBackuperTray
             // Create context menu
             trayMenu = new ContextMenuStrip();
             trayMenu.Items.Add(P.CachedString0(), null, OnSettingsClick);
+            trayMenu.Items.Add(P.CachedString45(), null, OnInstallClick);
+            trayMenu.Items.Add(P.CachedString46(), null, OnStartClick);
+            trayMenu.Items.Add(P.CachedString47(), null, OnStopClick);
+            trayMenu.Items.Add(P.CachedString48(), null, OnRestartClick);
+            trayMenu.Items.Add(P.CachedString49(), null, OnUninstallClick);
             trayMenu.Items.Add(P.CachedString1());
             trayMenu.Items.Add(P.CachedString2(), null, OnExitClick);
 

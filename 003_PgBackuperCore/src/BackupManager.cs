@@ -36,6 +36,11 @@ namespace PgBackuperCore
     public class BackupManager
     {
         private const long MaxLogSizeBytes = 5 * 1024 * 1024; // 5 MB threshold
+        /// <summary>
+        /// Matches the yyyy-MM-dd_HH-mm-ss stamp after "name_" in a dump's file name, so that a
+        /// database called name_other sharing the folder is not taken for this one.
+        /// </summary>
+        private const string TimestampPattern = "????-??-??_??-??-??";
         private readonly BackupConfiguration config;
         private readonly PostgreSQLHelper pgHelper;
 
@@ -215,9 +220,9 @@ namespace PgBackuperCore
                 if (string.IsNullOrWhiteSpace(searchDir) || !Directory.Exists(searchDir)) return;
 
                 // The extension comes from the written file, so a failed zip still matches .backup
-                // files. Path.GetExtension returns only ".zip" for an archive, so this pattern
-                // also matches any other zip starting with the database name.
-                string pattern = $"{dbName}_*{SanitizeFileExtension(currentFilePath)}";
+                // files. Path.GetExtension returns only ".zip" for an archive, hence the '*' before
+                // it for the ".backup" in between.
+                string pattern = $"{dbName}_{TimestampPattern}*{SanitizeFileExtension(currentFilePath)}";
                 var previousFiles = Directory.GetFiles(searchDir, pattern)
                     .Select(f => new FileInfo(f))
                     .Where(f => f.Exists && !string.Equals(f.FullName, currentFile.FullName, StringComparison.OrdinalIgnoreCase))
@@ -250,7 +255,7 @@ namespace PgBackuperCore
                 // setting, so files written under the other setting are not counted or deleted
                 // here.
                 string extension = SanitizeFileExtension();
-                string pattern = $"{dbName}_*{extension}";
+                string pattern = $"{dbName}_{TimestampPattern}{extension}";
 
                 var backupFiles = Directory.GetFiles(backupDirectory, pattern)
                     .Select(f => new FileInfo(f))
@@ -371,12 +376,12 @@ namespace PgBackuperCore
                 var backupFiles = new List<FileInfo>();
 
                 // Check for unarchived backup files
-                string backupPattern = $"{dbName}_*.backup";
+                string backupPattern = $"{dbName}_{TimestampPattern}.backup";
                 backupFiles.AddRange(Directory.GetFiles(backupDirectory, backupPattern)
                     .Select(f => new FileInfo(f)));
 
                 // Check for archived backup files
-                string archivePattern = $"{dbName}_*.backup.zip";
+                string archivePattern = $"{dbName}_{TimestampPattern}.backup.zip";
                 backupFiles.AddRange(Directory.GetFiles(backupDirectory, archivePattern)
                     .Select(f => new FileInfo(f)));
 

@@ -18,7 +18,8 @@ namespace PgBackuperCore
             if (!Directory.Exists(directoryPath))
                 return directoryPath;
 
-            string full = Path.GetFullPath(directoryPath.Trim());
+            // A trailing separator is dropped, so that the zip lands beside the folder, not in it.
+            string full = Path.GetFullPath(directoryPath.Trim()).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             string zipPath = full + ".zip";
             // An older archive with the same name is replaced instead of failing in
             // CreateFromDirectory.

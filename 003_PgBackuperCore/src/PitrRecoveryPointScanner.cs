@@ -227,10 +227,10 @@ namespace PgBackuperCore
         {
             try
             {
-                // The search covers all subdirectories. An exception thrown at once, such as for a
-                // missing directory, gives an empty result.
+                // The search covers all subdirectories and runs here, so any exception, such as for
+                // a missing or unreadable directory, gives an empty result.
                 return Directory.EnumerateFiles(dir, "*", SearchOption.AllDirectories)
-                    .Where(IsWalRelevantFile);
+                    .Where(IsWalRelevantFile).ToList();
             }
             catch
             {

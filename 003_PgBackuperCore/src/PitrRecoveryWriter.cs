@@ -68,12 +68,12 @@ namespace PgBackuperCore
 
         static string BuildRestoreCommand(string walNormalizedPosix)
         {
-            // A quote is refused because the command is wrapped in quotes in the conf line, and a
-            // quote would also break the shell call.
+            // A single quote is refused because the command is wrapped in single quotes in the
+            // conf line. The paths are double-quoted, so that a space does not split them.
             if (walNormalizedPosix.IndexOf('\'') >= 0)
                 throw new Exception("Путь к каталогу WAL не должен содержать одиночную кавычку.");
             string trimmed = walNormalizedPosix.TrimEnd('/');
-            return string.Format("cp {0}/%f %p", trimmed);
+            return string.Format("cp \"{0}/%f\" \"%p\"", trimmed);
         }
 
         static void MergeRecoveryTargetsIntoPostgresqlConf(string confFile, string restoreCommandLine, string recoveryTargetIsoLine)
@@ -115,7 +115,8 @@ namespace PgBackuperCore
             outLines.Add("recovery_target_action = 'promote'");
 
             // This rewrites the whole file. If it did not exist, the result holds only this block.
-            File.WriteAllLines(confFile, outLines.ToArray(), Encoding.UTF8);
+            // It is written without a byte-order mark, which the server's parser would reject.
+            File.WriteAllLines(confFile, outLines.ToArray(), new UTF8Encoding(false));
         }
 
         static string NormalizeForConfLine(string v)

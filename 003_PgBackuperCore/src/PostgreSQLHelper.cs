@@ -62,7 +62,7 @@ namespace PgBackuperCore
                     }
 
                     // Stdout is drained before waiting so that a long list does not fill the pipe
-                    // and stall psql. Stderr is redirected but never read.
+                    // and stall psql. Stderr is read only on failure, for the error text.
                     string output = process.StandardOutput.ReadToEnd();
                     process.WaitForExit();
 
@@ -82,19 +82,23 @@ namespace PgBackuperCore
                             string db = columns[0].Trim();
                             // Фильтруем системные базы
                             if (!string.IsNullOrEmpty(db) && 
-                                !db.StartsWith("template") && 
+                                db != "template0" && db != "template1" && 
                                 db != "postgres")
                             {
                                 databases.Add(db);
                             }
                         }
                     }
+                    else
+                    {
+                        throw new Exception(process.StandardError.ReadToEnd());
+                    }
                 }
             }
             catch (Exception ex)
             {
-                // Any failure, including a missing psql, is wrapped with the operation name. A
-                // non-zero exit code does not throw and yields an empty list.
+                // Any failure, including a missing psql or a non-zero exit code, is wrapped with the
+                // operation name.
                 throw new Exception($"Ошибка получения списка баз данных: {ex.Message}", ex);
             }
 
@@ -328,17 +332,18 @@ namespace PgBackuperCore
                     throw new Exception("Unsupported backup format. Server backups created by PostgreSQL Backuper use .backup files.");
                 }
                 
-                // Удаляем базу, если она существует
-                DropDatabase(databaseName);
-                
-                // Создаем базу данных
-                CreateDatabase(databaseName);
-
+                // pg_restore is looked up before the target is dropped, so a missing tool leaves it.
                 string pgRestorePath = FindPostgreSQLTool("pg_restore.exe");
                 if (string.IsNullOrEmpty(pgRestorePath))
                 {
                     throw new Exception("Не найден pg_restore.exe. Убедитесь, что PostgreSQL установлен.");
                 }
+
+                // Удаляем базу, если она существует
+                DropDatabase(databaseName);
+                
+                // Создаем базу данных
+                CreateDatabase(databaseName);
 
                 // The -d value is passed as a connection argument rather than a SQL identifier, so
                 // it is not run through QuoteIdentifier.

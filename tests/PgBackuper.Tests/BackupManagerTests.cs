@@ -54,6 +54,26 @@ namespace PgBackuper.Tests
         }
 
         [Fact]
+        public void RetentionInASharedFolderLeavesTheDumpsOfADatabaseNamedWithAnUnderscoreSuffix()
+        {
+            using (var env = new TestEnvironment())
+            {
+                string db = env.CreateDatabase("db");
+                env.Configuration.SelectedDatabases.Add(db);
+                env.Configuration.SeparateDbFolders = false;
+                env.Configuration.KeepBackupsCount = 1;
+                string other = Path.Combine(Directory.CreateDirectory(env.Configuration.BackupPath).FullName, $"{db}_other_2020-01-01_03-00-00.backup.zip");
+                File.WriteAllText(other, "other");
+
+                var run = new BackupManager(env.Configuration).PerformBackupWithReport();
+
+                Assert.True(run.Success);
+                Assert.True(File.Exists(other));
+                Assert.True(File.Exists(run.Results[0].FilePath));
+            }
+        }
+
+        [Fact]
         public void MissingDatabaseFailsWithItsError()
         {
             using (var env = new TestEnvironment())

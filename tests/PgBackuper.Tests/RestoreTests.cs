@@ -26,6 +26,13 @@ namespace PgBackuper.Tests
                     archive.CreateEntryFromFile(dump, "source.backup");
                 Assert.Throws<Exception>(() => env.Helper.RestoreDatabase(env.Prefix + "copy", zip));
                 Assert.Equal("row1", env.Psql(env.Prefix + "copy", "SELECT v FROM t"));
+
+                // A bin folder without pg_restore leaves the target as it was.
+                string bin = Directory.CreateDirectory(Path.Combine(env.Folder, "bin")).FullName;
+                File.Copy(Path.Combine(env.Configuration.PostgreSqlBinPath, "psql.exe"), Path.Combine(bin, "psql.exe"));
+                var noRestore = new PostgreSQLHelper(env.Configuration.ServerHost, env.Configuration.ServerPort, env.Configuration.Username, env.Configuration.Password, bin);
+                Assert.Throws<Exception>(() => noRestore.RestoreDatabase(env.Prefix + "copy", dump));
+                Assert.Equal("row1", env.Psql(env.Prefix + "copy", "SELECT v FROM t"));
             }
         }
     }
@@ -78,13 +85,21 @@ namespace PgBackuper.Tests
             Assert.True(File.Exists(Path.Combine(pgdata, "recovery.conf")));
             Assert.False(File.Exists(Path.Combine(pgdata, "recovery.signal")));
 
-            PitrRecoveryWriter.PreparePointInTimeRecovery(pgdata, Path.Combine(_folder, "wal") + "/", new DateTime(2026, 3, 1, 10, 3, 0));
+            string wal = Directory.CreateDirectory(Path.Combine(_folder, "wal archive")).FullName;
+            PitrRecoveryWriter.PreparePointInTimeRecovery(pgdata, wal + "/", new DateTime(2026, 3, 1, 10, 3, 0));
 
             var lines = File.ReadAllLines(conf);
+            Assert.Equal((byte)'p', File.ReadAllBytes(conf)[0]);
             Assert.Equal(new[] { "port = 5433", "# restore_command = 'old comment'" }, lines.Take(2));
+            // The command copies a segment from the folder whose name holds a space.
+            File.WriteAllText(Path.Combine(wal, "000000010000000000000001"), "segment");
+            string command = lines[3].Substring("restore_command = '".Length).TrimEnd('\'').Replace("%f", "000000010000000000000001").Replace("%p", Path.Combine(pgdata, "RECOVERYXLOG"));
+            using (var shell = System.Diagnostics.Process.Start("/bin/sh", "-c '" + command + "'"))
+                shell.WaitForExit();
+            Assert.Equal("segment", File.ReadAllText(Path.Combine(pgdata, "RECOVERYXLOG")));
             Assert.Equal(new[]
             {
-                $"restore_command = 'cp {_folder}/wal/%f %p'",
+                $"restore_command = 'cp \"{wal}/%f\" \"%p\"'",
                 "recovery_target_time = '2026-03-01T10:03:00'",
                 "recovery_target_timeline = 'latest'",
                 "recovery_target_action = 'promote'",
@@ -98,7 +113,8 @@ namespace PgBackuper.Tests
         {
             string pgdata = MakePgData("copy");
             File.WriteAllText(Path.Combine(pgdata, "postgresql.conf"), "port = 5433");
-            string zip = BaseBackupArchiveHelper.MaybeArchiveDirectory(pgdata, true);
+            string zip = BaseBackupArchiveHelper.MaybeArchiveDirectory(pgdata + Path.DirectorySeparatorChar, true);
+            Assert.Equal(pgdata + ".zip", zip);
             Assert.False(Directory.Exists(pgdata));
 
             Assert.Equal(pgdata, PhysicalBackupPathHelper.ResolvePgDataDirectory(zip));

@@ -70,6 +70,12 @@ namespace PgBackuper.Tests
                 Assert.False(Directory.Exists(Path.Combine(env.Configuration.BackupPath, first)));
                 Assert.Contains(second, File.ReadAllText(Path.Combine(env.Configuration.BackupPath, "backup_status.txt")));
                 Assert.False(File.Exists(listFile));
+
+                // The manual run does not stand for the day's scheduled backup.
+                env.Configuration.BackupTime = DateTime.Now.ToString("HH:mm");
+                env.Save();
+                Invoke(new BackupService(), "OnTimerElapsed", null, null);
+                Assert.Equal(new[] { second, first }, BackupLogManager.LoadLogEntries().Select(e => e.DatabaseName));
             }
         }
     }

@@ -119,6 +119,9 @@ namespace PgBackuper.Tests
                 Assert.False(run.NotificationSent);
                 // A database of the same run that is not in TelegramNotifyDatabases.
                 BackupLogManager.AddLogEntry(new BackupLogEntry { BackupScheduledAt = run.BackupScheduledAt, DatabaseName = env.Prefix + "other", DatabaseSuccess = true });
+                // A notified one whose dump shrank.
+                BackupLogManager.AddLogEntry(new BackupLogEntry { BackupScheduledAt = run.BackupScheduledAt, DatabaseName = env.Prefix + "shrunk", DatabaseSuccess = true, SizeWarning = true });
+                env.Configuration.TelegramNotifyDatabases.Add(env.Prefix + "shrunk");
 
                 env.Configuration.TelegramNotifyTime = "00:00";
                 env.Save();
@@ -128,6 +131,8 @@ namespace PgBackuper.Tests
                 var message = Assert.Single(server.Messages);
                 Assert.Contains(db, message.Value);
                 Assert.DoesNotContain(env.Prefix + "other", message.Value);
+                string warning = (string)typeof(BackupService).Assembly.GetType("PgBackuperService.TelegramMessages").GetProperty("SuccessWarning").GetValue(null);
+                Assert.Contains(warning, message.Value);
                 Assert.All(BackupLogManager.LoadLogEntries(), e => Assert.True(e.NotificationSent));
             }
         }

@@ -112,11 +112,12 @@ namespace PgBackuperService
 
                 TimeSpan backupTimeSpan = ParseBackupTime(_configuration.BackupTime);
                 var now = DateTime.Now;
-                // Any log entry scheduled for today means today's backup already ran, whether it
-                // succeeded or not. Only pending notifications are then flushed, so a restart
-                // never repeats the day's backup.
+                // Any log entry keyed to today's backup time means today's backup already ran,
+                // whether it succeeded or not; a manual run is keyed to its own start time and does
+                // not count. Only pending notifications are then flushed, so a restart never
+                // repeats the day's backup.
                 if (BackupLogManager.LoadLogEntries()
-                    .Where(l => l.BackupScheduledAt.Date == now.Date)
+                    .Where(l => l.BackupScheduledAt == now.Date + backupTimeSpan)
                     .ToList()
                     .Any())
                 {
@@ -143,10 +144,12 @@ namespace PgBackuperService
                             isManual: false,
                             successMessage: ServiceStatusMessages.Success,
                             failureMessage: ServiceStatusMessages.Failure);
-                        // PerformBackup already returns a result with Success false for a conflict
-                        // or a stop, so the status file can read Failure even when no backup
-                        // actually ran.
-                        WriteStatusFile(result.Success, result.Success ? ServiceStatusMessages.Success : ServiceStatusMessages.Failure);
+                        // A run rejected because a manual backup is still running leaves that run's
+                        // status in place.
+                        if (!_isBackupRunning)
+                        {
+                            WriteStatusFile(result.Success, result.Success ? ServiceStatusMessages.Success : ServiceStatusMessages.Failure);
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -168,7 +171,7 @@ namespace PgBackuperService
                         {
                             BackupLogManager.AddLogEntry(new BackupLogEntry
                             {
-                                BackupScheduledAt = _lastBackupTime,
+                                BackupScheduledAt = todayBackupTime,
                                 DatabaseName = r.Database,
                                 DatabaseStartedAt = scheduledTimestamp,
                                 DatabaseCompletedAt = r.Timestamp,
@@ -189,7 +192,7 @@ namespace PgBackuperService
                         SendTelegramIfNeeded(
                             result,
                             false,
-                            _lastBackupTime);
+                            todayBackupTime);
                     }
                 }
             }
@@ -267,7 +270,12 @@ namespace PgBackuperService
                         beforeBackup: () => StartStatusUpdates(databasesForStatus),
                         afterBackup: StopStatusUpdates,
                         databaseList: databasesFromFile);
-                    WriteStatusFile(result.Success, result.Success ? successMessage : failureMessage);
+                    // A rejected run or an unexpected error returns no results and keeps the status
+                    // that PerformBackup wrote for it.
+                    if (result.Results.Count > 0)
+                    {
+                        WriteStatusFile(result.Success, result.Success ? successMessage : failureMessage);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -289,7 +297,7 @@ namespace PgBackuperService
                     {
                         BackupLogManager.AddLogEntry(new BackupLogEntry
                         {
-                            BackupScheduledAt = _lastBackupTime,
+                            BackupScheduledAt = scheduledTimestamp,
                             DatabaseName = r.Database,
                             DatabaseStartedAt = scheduledTimestamp,
                             DatabaseCompletedAt = r.Timestamp,
@@ -304,7 +312,7 @@ namespace PgBackuperService
 
                 if (result != null)
                 {
-                    SendTelegramIfNeeded(result, true, _lastBackupTime);
+                    SendTelegramIfNeeded(result, true, scheduledTimestamp);
                 }
             });
         }
@@ -490,7 +498,8 @@ namespace PgBackuperService
                             Error = g.DatabaseError,
                             Timestamp = g.DatabaseCompletedAt,
                             FilePath = g.FilePath,
-                            CurrentFileSize = g.FileSize
+                            CurrentFileSize = g.FileSize,
+                            SizeWarning = g.SizeWarning
                         })
                         .ToList();
                     var summary = new BackupRunResult

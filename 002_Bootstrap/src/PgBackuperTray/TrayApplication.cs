@@ -139,7 +139,7 @@ namespace PgBackuperTray
 
                 // NotifyIcon.Text is limited to 63 characters on .NET Framework and throws
                 // ArgumentException when longer; that exception lands in the catch below and shows
-                // the not-installed text instead.
+                // the error text instead.
                 trayIcon.Text = string.Format(P.CachedString9(), PgBackuperCore.AppInfo.ServiceTitleWithVersion, statusText);
 
                 // Update icon based on status
@@ -156,7 +156,8 @@ namespace PgBackuperTray
             }
             catch
             {
-                trayIcon.Text = PgBackuperCore.AppInfo.ServiceTitleWithVersion + P.CachedString4();
+                // A failed query says nothing of whether the service is installed.
+                trayIcon.Text = string.Format(P.CachedString9(), PgBackuperCore.AppInfo.ServiceTitleWithVersion, P.CachedString15());
                 trayIcon.Icon = iconStopped ?? SystemIcons.Error;
             }
         }

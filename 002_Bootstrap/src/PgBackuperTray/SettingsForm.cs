@@ -7,7 +7,7 @@ using System.ServiceProcess;
 using System.Text;
 using System.Windows.Forms;
 using PgBackuperCore;
-using P = Localization.StringTable;
+using Localization;
 
 namespace PgBackuperTray
 {
@@ -68,7 +68,7 @@ namespace PgBackuperTray
 
         private void InitializeComponent()
         {
-            Text = string.Format(P.CachedString50(), AppInfo.AppTitleWithVersion);
+            Text = string.Format(StringTable.SettingsTitleFormat(), AppInfo.AppTitleWithVersion);
             StartPosition = FormStartPosition.CenterScreen;
             Size = new Size(600, 800);
 
@@ -76,33 +76,33 @@ namespace PgBackuperTray
             table.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
             table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
 
-            serverHost = AddRow(table, P.CachedString51(), new TextBox());
-            serverPort = AddRow(table, P.CachedString52(), new NumericUpDown { Minimum = 1, Maximum = 65535 });
-            username = AddRow(table, P.CachedString53(), new TextBox());
-            password = AddRow(table, P.CachedString54(), new TextBox { UseSystemPasswordChar = true });
-            postgreSqlBinPath = AddRow(table, P.CachedString55(), new TextBox());
-            backupPath = AddRow(table, P.CachedString56(), new TextBox());
-            backupTime = AddRow(table, P.CachedString57(), new TextBox());
-            keepBackupsCount = AddRow(table, P.CachedString58(), new NumericUpDown { Minimum = 0, Maximum = 10000 });
-            separateDbFolders = AddRow(table, P.CachedString59(), new CheckBox());
-            archiveBackupFiles = AddRow(table, P.CachedString60(), new CheckBox());
-            licenseKey = AddRow(table, P.CachedString61(), new TextBox());
-            telegramEnabled = AddRow(table, P.CachedString62(), new CheckBox());
-            telegramBotToken = AddRow(table, P.CachedString63(), new TextBox());
-            telegramChatIds = AddRow(table, P.CachedString64(), new TextBox());
-            telegramApiHost = AddRow(table, P.CachedString65(), new TextBox());
-            telegramNotifyTime = AddRow(table, P.CachedString66(), new TextBox());
-            telegramSendImmediately = AddRow(table, P.CachedString67(), new CheckBox());
-            telegramLocation = AddRow(table, P.CachedString68(), new TextBox());
-            selectedDatabases = AddRow(table, P.CachedString69(), new CheckedListBox { CheckOnClick = true, Height = 100 });
-            telegramNotifyDatabases = AddRow(table, P.CachedString70(), new CheckedListBox { CheckOnClick = true, Height = 100 });
-            statusText = AddRow(table, P.CachedString71(), new TextBox { ReadOnly = true, Multiline = true, Height = 60 });
+            serverHost = AddRow(table, StringTable.ServerLabel(), new TextBox());
+            serverPort = AddRow(table, StringTable.PortLabel(), new NumericUpDown { Minimum = 1, Maximum = 65535 });
+            username = AddRow(table, StringTable.UserLabel(), new TextBox());
+            password = AddRow(table, StringTable.PasswordLabel(), new TextBox { UseSystemPasswordChar = true });
+            postgreSqlBinPath = AddRow(table, StringTable.BinPathLabel(), new TextBox());
+            backupPath = AddRow(table, StringTable.BackupPathLabel(), new TextBox());
+            backupTime = AddRow(table, StringTable.BackupTimeLabel(), new TextBox());
+            keepBackupsCount = AddRow(table, StringTable.KeepBackupsLabel(), new NumericUpDown { Minimum = 0, Maximum = 10000 });
+            separateDbFolders = AddRow(table, StringTable.SeparateFoldersLabel(), new CheckBox());
+            archiveBackupFiles = AddRow(table, StringTable.ArchiveLabel(), new CheckBox());
+            licenseKey = AddRow(table, StringTable.LicenseKeyLabel(), new TextBox());
+            telegramEnabled = AddRow(table, StringTable.TelegramEnabledLabel(), new CheckBox());
+            telegramBotToken = AddRow(table, StringTable.BotTokenLabel(), new TextBox());
+            telegramChatIds = AddRow(table, StringTable.ChatIdsLabel(), new TextBox());
+            telegramApiHost = AddRow(table, StringTable.ApiHostLabel(), new TextBox());
+            telegramNotifyTime = AddRow(table, StringTable.NotifyTimeLabel(), new TextBox());
+            telegramSendImmediately = AddRow(table, StringTable.SendImmediatelyLabel(), new CheckBox());
+            telegramLocation = AddRow(table, StringTable.LocationLabel(), new TextBox());
+            selectedDatabases = AddRow(table, StringTable.BackupDatabasesLabel(), new CheckedListBox { CheckOnClick = true, Height = 100 });
+            telegramNotifyDatabases = AddRow(table, StringTable.NotifyDatabasesLabel(), new CheckedListBox { CheckOnClick = true, Height = 100 });
+            statusText = AddRow(table, StringTable.ServiceStatusLabel(), new TextBox { ReadOnly = true, Multiline = true, Height = 60 });
 
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true, Padding = new Padding(8) };
-            buttons.Controls.Add(CreateButton(P.CachedString72(), OnTestConnectionClick));
-            buttons.Controls.Add(CreateButton(P.CachedString73(), OnRefreshDatabasesClick));
-            buttons.Controls.Add(CreateButton(P.CachedString74(), OnSaveClick));
-            buttons.Controls.Add(CreateButton(P.CachedString75(), OnBackupNowClick));
+            buttons.Controls.Add(CreateButton(StringTable.TestConnectionButton(), OnTestConnectionClick));
+            buttons.Controls.Add(CreateButton(StringTable.RefreshDatabasesButton(), OnRefreshDatabasesClick));
+            buttons.Controls.Add(CreateButton(StringTable.SaveButton(), OnSaveClick));
+            buttons.Controls.Add(CreateButton(StringTable.BackupNowButton(), OnBackupNowClick));
 
             Controls.Add(table);
             Controls.Add(buttons);
@@ -170,8 +170,8 @@ namespace PgBackuperTray
         private void OnTestConnectionClick(object sender, EventArgs e)
         {
             bool connected = CreateHelper().TestConnection();
-            MessageBox.Show(connected ? P.CachedString76() : P.CachedString77(),
-                P.CachedString11(),
+            MessageBox.Show(connected ? StringTable.ConnectionSucceeded() : StringTable.ConnectionFailed(),
+                StringTable.MessageCaption(),
                 MessageBoxButtons.OK,
                 connected ? MessageBoxIcon.Information : MessageBoxIcon.Error);
         }
@@ -186,7 +186,7 @@ namespace PgBackuperTray
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message, P.CachedString15(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(ex.Message, StringTable.ErrorCaption(), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -219,7 +219,7 @@ namespace PgBackuperTray
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format(P.CachedString80(), ex.Message), P.CachedString15(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(string.Format(StringTable.SaveFailedFormat(), ex.Message), StringTable.ErrorCaption(), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -241,11 +241,11 @@ namespace PgBackuperTray
                     service.ExecuteCommand(CMD_PERFORM_MANUAL_BACKUP);
                 }
 
-                MessageBox.Show(P.CachedString78(), P.CachedString11(), MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(StringTable.BackupCommandSent(), StringTable.MessageCaption(), MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format(P.CachedString79(), ex.Message), P.CachedString15(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(string.Format(StringTable.BackupFailedFormat(), ex.Message), StringTable.ErrorCaption(), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using System.ServiceProcess;
 using System.Diagnostics;
 using System.IO;
-using P = Localization.StringTable;
+using Localization;
 
 namespace PgBackuperTray
 {
@@ -57,14 +57,14 @@ namespace PgBackuperTray
         {
             // Create context menu
             trayMenu = new ContextMenuStrip();
-            trayMenu.Items.Add(P.CachedString0(), null, OnSettingsClick);
-            trayMenu.Items.Add(P.CachedString45(), null, OnInstallClick);
-            trayMenu.Items.Add(P.CachedString46(), null, OnStartClick);
-            trayMenu.Items.Add(P.CachedString47(), null, OnStopClick);
-            trayMenu.Items.Add(P.CachedString48(), null, OnRestartClick);
-            trayMenu.Items.Add(P.CachedString49(), null, OnUninstallClick);
-            trayMenu.Items.Add(P.CachedString1());
-            trayMenu.Items.Add(P.CachedString2(), null, OnExitClick);
+            trayMenu.Items.Add(StringTable.SettingsMenu(), null, OnSettingsClick);
+            trayMenu.Items.Add(StringTable.InstallMenu(), null, OnInstallClick);
+            trayMenu.Items.Add(StringTable.StartMenu(), null, OnStartClick);
+            trayMenu.Items.Add(StringTable.StopMenu(), null, OnStopClick);
+            trayMenu.Items.Add(StringTable.RestartMenu(), null, OnRestartClick);
+            trayMenu.Items.Add(StringTable.UninstallMenu(), null, OnUninstallClick);
+            trayMenu.Items.Add(StringTable.MenuSeparator());
+            trayMenu.Items.Add(StringTable.ExitMenu(), null, OnExitClick);
 
             // Create tray icon
             trayIcon = new NotifyIcon
@@ -108,7 +108,7 @@ namespace PgBackuperTray
                 // and Status throw InvalidOperationException for a service that does not exist.
                 if (!IsServiceInstalled())
                 {
-                    trayIcon.Text = PgBackuperCore.AppInfo.ServiceTitleWithVersion + P.CachedString4();
+                    trayIcon.Text = PgBackuperCore.AppInfo.ServiceTitleWithVersion + StringTable.NotInstalledSuffix();
                     // The null-coalescing fallbacks only apply if icon creation left a field null;
                     // LoadIcons normally fills all three before this runs.
                     trayIcon.Icon = iconStopped ?? SystemIcons.Error;
@@ -124,23 +124,23 @@ namespace PgBackuperTray
                 switch (status)
                 {
                     case ServiceControllerStatus.Running:
-                        statusText = P.CachedString5();
+                        statusText = StringTable.StatusRunning();
                         break;
                     case ServiceControllerStatus.Stopped:
-                        statusText = P.CachedString6();
+                        statusText = StringTable.StatusStopped();
                         break;
                     case ServiceControllerStatus.Paused:
-                        statusText = P.CachedString7();
+                        statusText = StringTable.StatusPaused();
                         break;
                     default:
-                        statusText = P.CachedString8();
+                        statusText = StringTable.StatusChanging();
                         break;
                 }
 
                 // NotifyIcon.Text is limited to 63 characters on .NET Framework and throws
                 // ArgumentException when longer; that exception lands in the catch below and shows
                 // the error text instead.
-                trayIcon.Text = string.Format(P.CachedString9(), PgBackuperCore.AppInfo.ServiceTitleWithVersion, statusText);
+                trayIcon.Text = string.Format(StringTable.TooltipFormat(), PgBackuperCore.AppInfo.ServiceTitleWithVersion, statusText);
 
                 // Update icon based on status
                 if (status == ServiceControllerStatus.Running)
@@ -157,7 +157,7 @@ namespace PgBackuperTray
             catch
             {
                 // A failed query says nothing of whether the service is installed.
-                trayIcon.Text = string.Format(P.CachedString9(), PgBackuperCore.AppInfo.ServiceTitleWithVersion, P.CachedString15());
+                trayIcon.Text = string.Format(StringTable.TooltipFormat(), PgBackuperCore.AppInfo.ServiceTitleWithVersion, StringTable.ErrorCaption());
                 trayIcon.Icon = iconStopped ?? SystemIcons.Error;
             }
         }
@@ -185,8 +185,8 @@ namespace PgBackuperTray
             {
                 if (!IsServiceInstalled())
                 {
-                    MessageBox.Show(P.CachedString10(),
-                        P.CachedString11(),
+                    MessageBox.Show(StringTable.ServiceNotInstalled(),
+                        StringTable.MessageCaption(),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
                     return;
@@ -194,15 +194,15 @@ namespace PgBackuperTray
 
                 // The helper returns false both on a non-zero exit code and on a cancelled
                 // elevation prompt; in either case no waiting or success message follows.
-                if (StartServiceAsAdmin(P.CachedString12()))
+                if (StartServiceAsAdmin(StringTable.StartCommand()))
                 {
                     // WaitForStatus throws System.ServiceProcess.TimeoutException after 30
                     // seconds, which the catch below reports as an error even though the command
                     // itself succeeded.
                     WaitForServiceStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
 
-                    MessageBox.Show(P.CachedString13(),
-                        P.CachedString11(),
+                    MessageBox.Show(StringTable.ServiceStarted(),
+                        StringTable.MessageCaption(),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
 
@@ -211,9 +211,9 @@ namespace PgBackuperTray
             }
             catch (Exception ex)
             {
-                var errorMessage = string.Format(P.CachedString14(), ex.Message);
+                var errorMessage = string.Format(StringTable.StartFailedFormat(), ex.Message);
                 MessageBox.Show(errorMessage,
-                    P.CachedString15(),
+                    StringTable.ErrorCaption(),
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
             }
@@ -226,8 +226,8 @@ namespace PgBackuperTray
                 if (IsServiceInstalled())
                 {
                     MessageBox.Show(
-                        P.CachedString16(),
-                        P.CachedString11(),
+                        StringTable.ServiceAlreadyInstalled(),
+                        StringTable.MessageCaption(),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
                     return;
@@ -237,8 +237,8 @@ namespace PgBackuperTray
                 if (string.IsNullOrEmpty(binPath))
                 {
                     MessageBox.Show(
-                        P.CachedString17(),
-                        P.CachedString15(),
+                        StringTable.ServiceHostNotFound(),
+                        StringTable.ErrorCaption(),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Error);
                     return;
@@ -247,15 +247,15 @@ namespace PgBackuperTray
                 string binFolderPath = binPath;
                 // The format string is assembled from two localized parts around the version, then
                 // filled with the service name as {0} and the found path as {1}.
-                string argument = string.Format(P.CachedString18() + PgBackuperCore.AppInfo.Version + P.CachedString19(), ServiceName, binFolderPath);
+                string argument = string.Format(StringTable.CreateCommandFormatStart() + PgBackuperCore.AppInfo.Version + StringTable.CreateCommandFormatEnd(), ServiceName, binFolderPath);
 
                 // Start elevated process to create the service
                 var psi = new ProcessStartInfo
                 {
-                    FileName = P.CachedString20(),
-                    Arguments = P.CachedString21() + argument,
+                    FileName = StringTable.CommandShell(),
+                    Arguments = StringTable.ScCommandPrefix() + argument,
                     UseShellExecute = true,
-                    Verb = P.CachedString22(),
+                    Verb = StringTable.RunAsVerb(),
                     WindowStyle = ProcessWindowStyle.Hidden,
                     CreateNoWindow = true
                 };
@@ -272,8 +272,8 @@ namespace PgBackuperTray
                         if (p.ExitCode == 0)
                         {
                             MessageBox.Show(
-                                P.CachedString23(),
-                                P.CachedString11(),
+                                StringTable.ServiceInstalled(),
+                                StringTable.MessageCaption(),
                                 MessageBoxButtons.OK,
                                 MessageBoxIcon.Information);
 
@@ -282,8 +282,8 @@ namespace PgBackuperTray
                         else
                         {
                             MessageBox.Show(
-                                P.CachedString24(),
-                                P.CachedString15(),
+                                StringTable.InstallFailed(),
+                                StringTable.ErrorCaption(),
                                 MessageBoxButtons.OK,
                                 MessageBoxIcon.Error);
                         }
@@ -295,23 +295,23 @@ namespace PgBackuperTray
                 // User cancelled UAC or other Win32 error
                 if (wex.NativeErrorCode == 1223) // ERROR_CANCELLED
                 {
-                    MessageBox.Show(P.CachedString25(),
-                        P.CachedString11(),
+                    MessageBox.Show(StringTable.InstallCancelled(),
+                        StringTable.MessageCaption(),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
                 }
                 else
                 {
-                    MessageBox.Show(string.Format(P.CachedString26(), wex.Message),
-                        P.CachedString15(),
+                    MessageBox.Show(string.Format(StringTable.InstallErrorFormat(), wex.Message),
+                        StringTable.ErrorCaption(),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Error);
                 }
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format(P.CachedString26(), ex.Message),
-                    P.CachedString15(),
+                MessageBox.Show(string.Format(StringTable.InstallErrorFormat(), ex.Message),
+                    StringTable.ErrorCaption(),
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
             }
@@ -323,19 +323,19 @@ namespace PgBackuperTray
             {
                 if (!IsServiceInstalled())
                 {
-                    MessageBox.Show(P.CachedString10(),
-                        P.CachedString11(),
+                    MessageBox.Show(StringTable.ServiceNotInstalled(),
+                        StringTable.MessageCaption(),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
                     return;
                 }
 
-                if (StartServiceAsAdmin(P.CachedString27()))
+                if (StartServiceAsAdmin(StringTable.StopCommand()))
                 {
                     WaitForServiceStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
 
-                    MessageBox.Show(P.CachedString28(),
-                        P.CachedString11(),
+                    MessageBox.Show(StringTable.ServiceStopped(),
+                        StringTable.MessageCaption(),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
 
@@ -344,8 +344,8 @@ namespace PgBackuperTray
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format(P.CachedString29(), ex.Message),
-                    P.CachedString15(),
+                MessageBox.Show(string.Format(StringTable.StopFailedFormat(), ex.Message),
+                    StringTable.ErrorCaption(),
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
             }
@@ -357,27 +357,27 @@ namespace PgBackuperTray
             {
                 if (!IsServiceInstalled())
                 {
-                    MessageBox.Show(P.CachedString10(),
-                        P.CachedString11(),
+                    MessageBox.Show(StringTable.ServiceNotInstalled(),
+                        StringTable.MessageCaption(),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
                     return;
                 }
 
                 // Stop then Start without additional confirmation
-                if (StartServiceAsAdmin(P.CachedString27()))
+                if (StartServiceAsAdmin(StringTable.StopCommand()))
                 {
                     // If the service does not reach Stopped within 30 seconds, the timeout
                     // exception skips the start step and the error message is shown.
                     WaitForServiceStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                 }
 
-                if (StartServiceAsAdmin(P.CachedString12()))
+                if (StartServiceAsAdmin(StringTable.StartCommand()))
                 {
                     WaitForServiceStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
 
-                    MessageBox.Show(P.CachedString30(),
-                        P.CachedString11(),
+                    MessageBox.Show(StringTable.ServiceRestarted(),
+                        StringTable.MessageCaption(),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
 
@@ -386,8 +386,8 @@ namespace PgBackuperTray
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format(P.CachedString31(), ex.Message),
-                    P.CachedString15(),
+                MessageBox.Show(string.Format(StringTable.RestartFailedFormat(), ex.Message),
+                    StringTable.ErrorCaption(),
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
             }
@@ -399,29 +399,29 @@ namespace PgBackuperTray
             {
                 if (!IsServiceInstalled())
                 {
-                    MessageBox.Show(P.CachedString10(),
-                        P.CachedString11(),
+                    MessageBox.Show(StringTable.ServiceNotInstalled(),
+                        StringTable.MessageCaption(),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
                     return;
                 }
 
                 var result = MessageBox.Show(
-                    P.CachedString32(),
-                    P.CachedString33(),
+                    StringTable.UninstallQuestion(),
+                    StringTable.UninstallCaption(),
                     MessageBoxButtons.YesNo,
                     MessageBoxIcon.Question);
 
                 if (result == DialogResult.Yes)
                 {
                     // First stop the service
-                    StartServiceAsAdmin(P.CachedString27());
+                    StartServiceAsAdmin(StringTable.StopCommand());
 
                     // Then uninstall
-                    if (StartServiceAsAdmin(P.CachedString34()))
+                    if (StartServiceAsAdmin(StringTable.DeleteCommand()))
                     {
-                        MessageBox.Show(P.CachedString35(),
-                            P.CachedString11(),
+                        MessageBox.Show(StringTable.ServiceDeleted(),
+                            StringTable.MessageCaption(),
                             MessageBoxButtons.OK,
                             MessageBoxIcon.Information);
 
@@ -431,8 +431,8 @@ namespace PgBackuperTray
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format(P.CachedString36(), ex.Message),
-                    P.CachedString15(),
+                MessageBox.Show(string.Format(StringTable.DeleteFailedFormat(), ex.Message),
+                    StringTable.ErrorCaption(),
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
             }
@@ -518,9 +518,9 @@ namespace PgBackuperTray
             string currentDir = AppDomain.CurrentDomain.BaseDirectory;
             string[] paths = new[]
             {
-                Path.Combine(currentDir, P.CachedString37()),
-                Path.GetFullPath(Path.Combine(currentDir, P.CachedString38(), P.CachedString38(), P.CachedString38(), P.CachedString39(), P.CachedString40(), P.CachedString41(), P.CachedString37())),
-                Path.GetFullPath(Path.Combine(currentDir, P.CachedString38(), P.CachedString38(), P.CachedString38(), P.CachedString39(), P.CachedString40(), P.CachedString42(), P.CachedString37()))
+                Path.Combine(currentDir, StringTable.ServiceHostExe()),
+                Path.GetFullPath(Path.Combine(currentDir, StringTable.ParentFolder(), StringTable.ParentFolder(), StringTable.ParentFolder(), StringTable.ServiceProjectFolder(), StringTable.BinFolder(), StringTable.Release(), StringTable.ServiceHostExe())),
+                Path.GetFullPath(Path.Combine(currentDir, StringTable.ParentFolder(), StringTable.ParentFolder(), StringTable.ParentFolder(), StringTable.ServiceProjectFolder(), StringTable.BinFolder(), StringTable.Debug(), StringTable.ServiceHostExe()))
             };
 
             // File.Exists is false for a directory, so each candidate must name a file.
@@ -536,15 +536,15 @@ namespace PgBackuperTray
         {
             try
             {
-                string argument = string.Format(P.CachedString43(), action, ServiceName);
+                string argument = string.Format(StringTable.ScArgumentsFormat(), action, ServiceName);
 
                 // Use UseShellExecute = true with an elevation verb to request elevation
                 var psi = new ProcessStartInfo
                 {
-                    FileName     = P.CachedString20(),
-                    Arguments    = P.CachedString21() + argument,
+                    FileName     = StringTable.CommandShell(),
+                    Arguments    = StringTable.ScCommandPrefix() + argument,
                     UseShellExecute = true,
-                    Verb         = P.CachedString22(),
+                    Verb         = StringTable.RunAsVerb(),
                     WindowStyle  = ProcessWindowStyle.Hidden,
                     CreateNoWindow = true
                 };
@@ -566,8 +566,8 @@ namespace PgBackuperTray
                 // User cancelled UAC elevation
                 if (w.NativeErrorCode == 1223) // ERROR_CANCELLED
                 {
-                    MessageBox.Show(P.CachedString44(),
-                        P.CachedString11(),
+                    MessageBox.Show(StringTable.ActionCancelled(),
+                        StringTable.MessageCaption(),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Information);
                     return false;

@@ -194,7 +194,7 @@ namespace PgBackuperTray
 
                 // The helper returns false both on a non-zero exit code and on a cancelled
                 // elevation prompt; in either case no waiting or success message follows.
-                if (StartServiceAsAdmin(StringTable.StartCommand()))
+                if (RunServiceCommandAsAdmin(StringTable.StartCommand()))
                 {
                     // WaitForStatus throws System.ServiceProcess.TimeoutException after 30
                     // seconds, which the catch below reports as an error even though the command
@@ -233,7 +233,7 @@ namespace PgBackuperTray
                     return;
                 }
 
-                string binPath = FindBinFolder();
+                string binPath = FindServiceExecutable();
                 if (string.IsNullOrEmpty(binPath))
                 {
                     MessageBox.Show(
@@ -244,10 +244,9 @@ namespace PgBackuperTray
                     return;
                 }
                 
-                string binFolderPath = binPath;
                 // The format string is assembled from two localized parts around the version, then
                 // filled with the service name as {0} and the found path as {1}.
-                string argument = string.Format(StringTable.CreateCommandFormatStart() + PgBackuperCore.AppInfo.Version + StringTable.CreateCommandFormatEnd(), ServiceName, binFolderPath);
+                string argument = string.Format(StringTable.CreateCommandFormatStart() + PgBackuperCore.AppInfo.Version + StringTable.CreateCommandFormatEnd(), ServiceName, binPath);
 
                 // Start elevated process to create the service
                 var psi = new ProcessStartInfo
@@ -330,7 +329,7 @@ namespace PgBackuperTray
                     return;
                 }
 
-                if (StartServiceAsAdmin(StringTable.StopCommand()))
+                if (RunServiceCommandAsAdmin(StringTable.StopCommand()))
                 {
                     WaitForServiceStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
 
@@ -365,14 +364,14 @@ namespace PgBackuperTray
                 }
 
                 // Stop then Start without additional confirmation
-                if (StartServiceAsAdmin(StringTable.StopCommand()))
+                if (RunServiceCommandAsAdmin(StringTable.StopCommand()))
                 {
                     // If the service does not reach Stopped within 30 seconds, the timeout
                     // exception skips the start step and the error message is shown.
                     WaitForServiceStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                 }
 
-                if (StartServiceAsAdmin(StringTable.StartCommand()))
+                if (RunServiceCommandAsAdmin(StringTable.StartCommand()))
                 {
                     WaitForServiceStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
 
@@ -415,10 +414,10 @@ namespace PgBackuperTray
                 if (result == DialogResult.Yes)
                 {
                     // First stop the service
-                    StartServiceAsAdmin(StringTable.StopCommand());
+                    RunServiceCommandAsAdmin(StringTable.StopCommand());
 
                     // Then uninstall
-                    if (StartServiceAsAdmin(StringTable.DeleteCommand()))
+                    if (RunServiceCommandAsAdmin(StringTable.DeleteCommand()))
                     {
                         MessageBox.Show(StringTable.ServiceDeleted(),
                             StringTable.MessageCaption(),
@@ -513,7 +512,7 @@ namespace PgBackuperTray
         /// none exists. The later entries climb three folders up from the application base
         /// directory.
         /// </summary>
-        private static string FindBinFolder()
+        private static string FindServiceExecutable()
         {
             string currentDir = AppDomain.CurrentDomain.BaseDirectory;
             string[] paths = new[]
@@ -532,7 +531,7 @@ namespace PgBackuperTray
         /// when the process exits with code 0. A cancelled prompt shows a message and returns
         /// false; any other Win32 error is rethrown to the caller.
         /// </summary>
-        private static bool StartServiceAsAdmin(string action)
+        private static bool RunServiceCommandAsAdmin(string action)
         {
             try
             {
@@ -671,24 +670,24 @@ namespace PgBackuperTray
         private static void DrawFloppyIcon(Graphics g, int size)
         {
             // Simple floppy disk design
-            int rectHeight = 12;
-            int width = 4;
+            int stripWidth = 12;
+            int stripHeight = 4;
             int space = 2;
             int x = 2;
             // Floppy strips sit in the bottom-left corner: with size 32, y = 32 - (4*2 + 2) - 2 =
             // 20, so the two 12x4 strips span rows 20-24 and 26-30, leaving the top-right free for
             // the state mark.
-            int y = size - (width * 2 + space) - 2;
+            int y = size - (stripHeight * 2 + space) - 2;
             
             using (var brush = new SolidBrush(Color.LightGray))
             using (var pen = new Pen(Color.Gray, 1))
             {
                 // Draw two small rectangles (floppy shape)
-                g.FillRectangle(brush, x, y, rectHeight, width);
-                g.DrawRectangle(pen, x, y, rectHeight, width);
+                g.FillRectangle(brush, x, y, stripWidth, stripHeight);
+                g.DrawRectangle(pen, x, y, stripWidth, stripHeight);
                 
-                g.FillRectangle(brush, x, y + width + space, rectHeight, width);
-                g.DrawRectangle(pen, x, y + width + space, rectHeight, width);
+                g.FillRectangle(brush, x, y + stripHeight + space, stripWidth, stripHeight);
+                g.DrawRectangle(pen, x, y + stripHeight + space, stripWidth, stripHeight);
             }
         }
 
@@ -714,14 +713,14 @@ namespace PgBackuperTray
             int squareSize = 12;
             // With size 32 the square's left edge is 32 - 12 - 4 = 16, so the 12x12 square spans x
             // 16-28 and y 4-16 in the top-right quarter, clear of the floppy strips.
-            int padding = size - squareSize - 4;
+            int leftEdge = size - squareSize - 4;
             int topEdge = 4;
             
             using (var brush = new SolidBrush(Color.Red))
             using (var pen = new Pen(Color.DarkRed, 1))
             {
-                g.FillRectangle(brush, padding, topEdge, squareSize, squareSize);
-                g.DrawRectangle(pen, padding, topEdge, squareSize, squareSize);
+                g.FillRectangle(brush, leftEdge, topEdge, squareSize, squareSize);
+                g.DrawRectangle(pen, leftEdge, topEdge, squareSize, squareSize);
             }
         }
 

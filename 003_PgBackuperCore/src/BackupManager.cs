@@ -129,15 +129,12 @@ namespace PgBackuperCore
                     string currentTime = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
                     string fileName = $"{dbName}_{currentTime}.backup";
 
-                    // Determine backup directory based on SeparateDbFolders setting
-                    string backupDir = config.SeparateDbFolders
-                        ? Path.Combine(config.BackupPath, dbName, fileName)
-                        : Path.Combine(config.BackupPath, fileName); // Will get directory from this
-
                     // With SeparateDbFolders the file sits in a per-database subfolder, e.g.
                     // BackupPath\sales\sales_2024-05-01_03-00-00.backup; otherwise it sits
                     // directly in BackupPath.
-                    string filePath = backupDir;
+                    string filePath = config.SeparateDbFolders
+                        ? Path.Combine(config.BackupPath, dbName, fileName)
+                        : Path.Combine(config.BackupPath, fileName);
 
                     result.FilePath = filePath;
 
@@ -222,16 +219,16 @@ namespace PgBackuperCore
                 // The extension comes from the written file, so a failed zip still matches .backup
                 // files. Path.GetExtension returns only ".zip" for an archive, hence the '*' before
                 // it for the ".backup" in between.
-                string pattern = $"{dbName}_{TimestampPattern}*{SanitizeFileExtension(currentFilePath)}";
-                var previousFiles = Directory.GetFiles(searchDir, pattern)
+                string pattern = $"{dbName}_{TimestampPattern}*{GetBackupFileExtension(currentFilePath)}";
+                var previousFile = Directory.GetFiles(searchDir, pattern)
                     .Select(f => new FileInfo(f))
                     .Where(f => f.Exists && !string.Equals(f.FullName, currentFile.FullName, StringComparison.OrdinalIgnoreCase))
                     .OrderByDescending(f => f.CreationTimeUtc)
                     .FirstOrDefault();
 
-                if (previousFiles == null) return; // First backup
+                if (previousFile == null) return; // First backup
 
-                result.PreviousFileSize = previousFiles.Length;
+                result.PreviousFileSize = previousFile.Length;
 
                 if (result.CurrentFileSize.HasValue && result.PreviousFileSize.HasValue)
                 {
@@ -254,7 +251,7 @@ namespace PgBackuperCore
                 // With no path given, the extension follows the current ArchiveBackupFiles
                 // setting, so files written under the other setting are not counted or deleted
                 // here.
-                string extension = SanitizeFileExtension();
+                string extension = GetBackupFileExtension();
                 string pattern = $"{dbName}_{TimestampPattern}{extension}";
 
                 var backupFiles = Directory.GetFiles(backupDirectory, pattern)
@@ -356,8 +353,7 @@ namespace PgBackuperCore
                     return true;
                 }
 
-                bool hasSpace = availableSpace >= estimatedSpaceNeeded;
-                return hasSpace;
+                return availableSpace >= estimatedSpaceNeeded;
             }
             catch
             {
@@ -422,7 +418,7 @@ namespace PgBackuperCore
         /// <summary>
         /// The returned extension includes its leading dot, as the search patterns expect.
         /// </summary>
-        private string SanitizeFileExtension(string? path = null)
+        private string GetBackupFileExtension(string? path = null)
         {
             if (!string.IsNullOrWhiteSpace(path))
             {

@@ -168,14 +168,14 @@ namespace PgBackuperCore
                     ? "Начало базовой копии"
                     : "Конец базовой копии";
 
-                string base_desc = prefix;
+                string baseDescription = prefix;
                 if (!string.IsNullOrEmpty(sourceChainKey))
-                    base_desc += "; подпись сжатой копии в имени файла — " + sourceChainKey + " (бэкап разворачивается без zip-хвоста). ";
+                    baseDescription += "; подпись сжатой копии в имени файла — " + sourceChainKey + " (бэкап разворачивается без zip-хвоста). ";
 
                 bag.Add(new PitrRecoveryPoint
                 {
                     InstantUtc = utc,
-                    Description = base_desc + "(" + key + ") — указать точное время UTC или +08:00.",
+                    Description = baseDescription + "(" + key + ") — указать точное время UTC или +08:00.",
                     SourcePath = sourcePath
                 });
             }
@@ -257,7 +257,7 @@ namespace PgBackuperCore
                 // and ordinal ordering gives the first and last segment.
                 List<string> names = Directory.EnumerateFiles(walDir, "*", SearchOption.AllDirectories)
                     .Select(Path.GetFileName)
-                    .Where(x => !string.IsNullOrEmpty(x) && WalSegmentNameIsReasonablyClassic(x))
+                    .Where(x => !string.IsNullOrEmpty(x) && IsNumberedWalSegmentName(x))
                     .Distinct(StringComparer.OrdinalIgnoreCase)
                     .OrderBy(a => a, StringComparer.OrdinalIgnoreCase)
                     .ToList();
@@ -281,7 +281,7 @@ namespace PgBackuperCore
         /// Accepts a 24-hex-digit name, alone or followed by exactly ".backup". Any other suffix
         /// after the first dot is rejected.
         /// </summary>
-        static bool WalSegmentNameIsReasonablyClassic(string name)
+        static bool IsNumberedWalSegmentName(string name)
         {
             if (string.IsNullOrEmpty(name))
                 return false;

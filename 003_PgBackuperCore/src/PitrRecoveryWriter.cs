@@ -47,9 +47,8 @@ namespace PgBackuperCore
             // C:\wal\ becomes C:/wal, which is ready for the cp template.
             string walNorm = Path.GetFullPath(walArchiveDirectory.Trim()).TrimEnd('\\', '/').Replace('\\', '/');
 
-            // The pattern contains escaped hyphens and colons; the result looks like
-            // 2024-05-01T13:45:00, with no offset.
-            string targetIso = recoveryTargetLocal.ToString("yyyy\u002DMM\u002DddTHH\u003Amm\u003Ass", CultureInfo.InvariantCulture);
+            // The result looks like 2024-05-01T13:45:00, with no offset.
+            string targetIso = recoveryTargetLocal.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
             string restoreCmd = BuildRestoreCommand(walNorm);
 
             // Устаревший файл PG11 и ранее удаляем, чтобы не путать сервер со старыми restore_command.
@@ -116,7 +115,7 @@ namespace PgBackuperCore
 
             // This rewrites the whole file. If it did not exist, the result holds only this block.
             // It is written without a byte-order mark, which the server's parser would reject.
-            File.WriteAllLines(confFile, outLines.ToArray(), new UTF8Encoding(false));
+            File.WriteAllLines(confFile, outLines, new UTF8Encoding(false));
         }
 
         static string NormalizeForConfLine(string v)

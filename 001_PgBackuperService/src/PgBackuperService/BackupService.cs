@@ -28,7 +28,6 @@ namespace PgBackuperService
         private Timer _statusTimer;
         private BackupConfiguration _configuration;
         private BackupManager _backupManager;
-        private DateTime _lastBackupTime = DateTime.MinValue;
         private readonly object _backupLock = new object();
         /// <summary>
         /// Guarded by _backupLock so that the scheduled run and a manual run never execute the
@@ -117,9 +116,7 @@ namespace PgBackuperService
                 // not count. Only pending notifications are then flushed, so a restart never
                 // repeats the day's backup.
                 if (BackupLogManager.LoadLogEntries()
-                    .Where(l => l.BackupScheduledAt == now.Date + backupTimeSpan)
-                    .ToList()
-                    .Any())
+                    .Any(l => l.BackupScheduledAt == now.Date + backupTimeSpan))
                 {
                     FlushPendingTelegramNotifications();
                     return;
@@ -131,12 +128,6 @@ namespace PgBackuperService
                 DateTime todayBackupTime = now.Date + backupTimeSpan;
                 if (now.TimeOfDay >= backupTimeSpan && now.Hour == todayBackupTime.Hour)
                 {
-                    // All log entries from this run share this key, so they are later grouped,
-                    // marked and checked for "already ran today" by it.
-                    _lastBackupTime = todayBackupTime;
-
-                    DateTime scheduledTimestamp = now;
-
                     BackupRunResult result = null;
                     try
                     {
@@ -173,7 +164,7 @@ namespace PgBackuperService
                             {
                                 BackupScheduledAt = todayBackupTime,
                                 DatabaseName = r.Database,
-                                DatabaseStartedAt = scheduledTimestamp,
+                                DatabaseStartedAt = now,
                                 DatabaseCompletedAt = r.Timestamp,
                                 DatabaseSuccess = r.Success,
                                 DatabaseError = r.Error ?? string.Empty,
@@ -248,8 +239,7 @@ namespace PgBackuperService
                     catch { }
                 }
 
-                _lastBackupTime = DateTime.Now;
-                DateTime scheduledTimestamp = _lastBackupTime;
+                DateTime scheduledTimestamp = DateTime.Now;
                 string databasesForStatus = databasesFromFile != null && databasesFromFile.Count > 0
                     ? string.Join(", ", databasesFromFile)
                     : null;
@@ -284,10 +274,10 @@ namespace PgBackuperService
                         Success = false,
                         Results = new List<BackupResult>()
                     };
-                    string failureMessage2 = databasesForStatus != null
+                    string failureMessageWithReason = databasesForStatus != null
                         ? string.Format(ServiceStatusMessages.ManualSpecificFailureWithReason, databasesForStatus, ex.Message)
                         : string.Format(ServiceStatusMessages.ManualFullFailureWithReason, ex.Message);
-                    WriteStatusFile(false, failureMessage2);
+                    WriteStatusFile(false, failureMessageWithReason);
                     LogMessage(string.Format(MaintenanceLogMessages.ManualBackupFailed, ex.Message), System.Diagnostics.EventLogEntryType.Error);
                 }
 
@@ -485,10 +475,9 @@ namespace PgBackuperService
                 var pending = BackupLogManager.LoadLogEntries()
                     .Where(l => !l.NotificationSent)
                     .OrderBy(l => l.BackupScheduledAt)
-                    .ToList()
                     .GroupBy(l => l.BackupScheduledAt);
 
-                foreach (var group in pending.ToList())
+                foreach (var group in pending)
                 {
                     List<BackupResult> results = group
                         .Select(g => new BackupResult

@@ -111,12 +111,13 @@ namespace PgBackuperService
 
                 TimeSpan backupTimeSpan = ParseBackupTime(_configuration.BackupTime);
                 var now = DateTime.Now;
+                DateTime todayBackupTime = now.Date + backupTimeSpan;
                 // Any log entry keyed to today's backup time means today's backup already ran,
                 // whether it succeeded or not; a manual run is keyed to its own start time and does
                 // not count. Only pending notifications are then flushed, so a restart never
                 // repeats the day's backup.
                 if (BackupLogManager.LoadLogEntries()
-                    .Any(l => l.BackupScheduledAt == now.Date + backupTimeSpan))
+                    .Any(l => l.BackupScheduledAt == todayBackupTime))
                 {
                     FlushPendingTelegramNotifications();
                     return;
@@ -125,7 +126,6 @@ namespace PgBackuperService
                 // Example: with BackupTime 02:00, checks at 02:00 through 02:59 qualify and a
                 // check at 03:00 does not. If the service is down for the whole hour, that day is
                 // skipped.
-                DateTime todayBackupTime = now.Date + backupTimeSpan;
                 if (now.TimeOfDay >= backupTimeSpan && now.Hour == todayBackupTime.Hour)
                 {
                     BackupRunResult result = null;
